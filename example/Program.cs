@@ -12,7 +12,7 @@ namespace Bocchi.Example
             host.LoadPlugin();
             host.GoOn();
 
-            Console.WriteLine("CommandoBody skins, in its controller: " + Names(host.skinController.skins) + "; in BodyCatalog.skins: " + Names(BodyCatalog.skins[1]));
+            Console.WriteLine("CommandoBody skins, in its controller: " + Names(host.skinController.skins) + "; in BodyCatalog.skins: " + Names(BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(host.body)]));
             var skin = host.skinController.skins.FirstOrDefault(s => s.name == "BocchiSkin");
             if (skin == null)
             {

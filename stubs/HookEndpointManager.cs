@@ -11,6 +11,7 @@ namespace MonoMod.RuntimeDetour.HookGen
     {
         private static readonly Harmony harmony = new Harmony("MonoMod.RuntimeDetour.HookGen");
         private static readonly MethodInfo prefix = typeof(HookEndpointManager).GetMethod(nameof(Prefix), BindingFlags.NonPublic | BindingFlags.Static);
+        private static readonly MethodInfo run = typeof(HookEndpointManager).GetMethod(nameof(Run), BindingFlags.NonPublic | BindingFlags.Static);
         private static readonly Dictionary<MethodBase, List<Delegate>> hooksByMethod = new Dictionary<MethodBase, List<Delegate>>();
 
         [ThreadStatic]
@@ -44,8 +45,7 @@ namespace MonoMod.RuntimeDetour.HookGen
                 runOriginal = false;
                 return true;
             }
-            var run = typeof(HookEndpointManager).GetMethod(nameof(Run), BindingFlags.NonPublic | BindingFlags.Static).MakeGenericMethod(__originalMethod.DeclaringType);
-            run.Invoke(null, new object[] { __originalMethod, hooksByMethod[__originalMethod].Count - 1, __instance });
+            run.MakeGenericMethod(__originalMethod.DeclaringType).Invoke(null, new object[] { __originalMethod, hooksByMethod[__originalMethod].Count - 1, __instance });
             return false;
         }
 
