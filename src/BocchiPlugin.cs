@@ -26,10 +26,9 @@ namespace Bocchi
             
             // The embedded resource name is the default namespace plus the file name; a null
             // stream makes the bundle load fail.
-            using (var assetStream = System.Reflection.Assembly.GetExecutingAssembly().GetManifestResourceStream("Bocchi.quabezabocchi"))
+            using (var assetStream = Assembly.GetExecutingAssembly().GetManifestResourceStream("Bocchi.quabezabocchi"))
             {
-                var bundle = AssetBundle.LoadFromStream(assetStream);
-                assetBundle = bundle;
+                assetBundle = AssetBundle.LoadFromStream(assetStream);
             }
 
             // Skins can only be added once the body catalog exists, since the body prefab and its
